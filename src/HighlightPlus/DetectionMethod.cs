@@ -1,0 +1,9 @@
+namespace HighlightPlus {
+	/// <summary>
+	/// Stencil is 0, so it is the default when unset.
+	/// </summary>
+	public enum DetectionMethod {
+		Stencil = 0,
+		RayCast = 1
+	}
+}

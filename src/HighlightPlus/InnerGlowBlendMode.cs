@@ -1,0 +1,12 @@
+using UnityEngine;
+
+namespace HighlightPlus {
+    /// <summary>
+    /// Implicit values: Additive is 0 and AlphaBlending is 1.
+    /// </summary>
+    public enum InnerGlowBlendMode {
+        Additive,
+        AlphaBlending
+    }
+
+}

@@ -1,0 +1,9 @@
+/// <summary>
+/// Members are numbered 0, 1 and 2 in declaration order.
+/// </summary>
+public enum Pipeline
+{
+    HDRP,
+    LWRP,
+    Standard
+}
