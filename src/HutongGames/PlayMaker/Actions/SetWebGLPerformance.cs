@@ -17,7 +17,7 @@ namespace HutongGames.PlayMaker.Actions
         public FsmEvent successEvent;
         public FsmEvent failureEvent;
 
-        public void Awake()
+        public override void Awake()
         {
             Input.simulateMouseWithTouches = false;
         }
