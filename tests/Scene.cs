@@ -1,0 +1,39 @@
+using StandIn;
+using TMPro;
+using UnityEngine;
+
+// Scene pieces several tests build, wired as a scene file would wire them.
+public static class Scene
+{
+    public static (ConsoleManager Console, TMP_Text Text, CanvasGroup Group) Console()
+    {
+        var go = new GameObject("Console");
+        var text = go.AddComponent<TMP_Text>();
+        var group = go.AddComponent<CanvasGroup>();
+        var console = Host.Add<ConsoleManager>(go, ("consoleText", text), ("canvasGroup", group));
+        return (console, text, group);
+    }
+
+    public static GameObject Child(GameObject parent, string name)
+    {
+        var go = new GameObject(name);
+        go.transform.SetParent(parent.transform, false);
+        return go;
+    }
+
+    public static Camera MainCamera(Vector3 position)
+    {
+        var go = new GameObject("Main Camera") { tag = "MainCamera" };
+        go.transform.position = position;
+        return go.AddComponent<Camera>();
+    }
+
+    public static BoxCollider Box(string name, Vector3 position, Vector3 size, int layer = 0)
+    {
+        var go = new GameObject(name) { layer = layer };
+        go.transform.position = position;
+        var box = go.AddComponent<BoxCollider>();
+        box.size = size;
+        return box;
+    }
+}
