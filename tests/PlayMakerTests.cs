@@ -166,8 +166,7 @@ public class PlayMakerTests
     public void PauseWatcherFiresOnEnterAndCanIgnoreTheEndOfTheTimeline()
     {
         var owner = new GameObject("Timeline");
-        var director = owner.AddComponent<PlayableDirector>();
-        Host.Set(director, "duration", 1.0);
+        var director = Host.Add<PlayableDirector>(owner, ("playOnAwake", false), ("duration", 1.0));
         var fsm = Machine(owner, new FsmStateAction[]
         {
             Host.Action<PlayableDirectorPauseWatcher>(a => { a.pausedEvent = new FsmEvent("PAUSED"); a.fireOnEnter = true; }),

@@ -110,14 +110,21 @@ namespace UnityEngine.Playables
 
     public sealed class PlayableDirector : Behaviour
     {
+        public bool playOnAwake { get; set; } = true;
         public PlayState state { get; private set; }
         public double time { get; set; }
         public double duration { get; private set; }
 
-        public void Play()
+        public void Play() => state = PlayState.Playing;
+
+        private void OnEnable()
         {
-            state = PlayState.Playing;
+            if (!playOnAwake) return;
+            time = 0;
+            Play();
         }
+
+        private void OnDisable() => state = PlayState.Paused;
 
         public void Pause() => state = PlayState.Paused;
 
