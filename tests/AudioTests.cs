@@ -127,14 +127,6 @@ public class AudioTests
         return scene;
     }
 
-    private static void Click()
-    {
-        Host.MousePosition = ScreenCentre;
-        Host.PressMouse();
-        Host.Frame();
-        Host.ReleaseMouse();
-    }
-
     [Fact]
     public void ClickPlaysPausesResumesAndReplaysTheGroupOfTheClickedObject()
     {
@@ -143,7 +135,7 @@ public class AudioTests
         GameObject clicked = null;
         s.Player.OnClicked.AddListener(go => clicked = go);
 
-        Click();
+        Scene.Click(ScreenCentre);
         Assert.Same(s.Spot, clicked);
         Assert.True(source.isPlaying);
         Assert.Equal(s.Spot.transform.position, source.transform.position);
@@ -152,7 +144,7 @@ public class AudioTests
         Assert.Equal(PlayState.Playing, s.Director.state);
 
         Host.Run(1f);
-        Click();
+        Scene.Click(ScreenCentre);
         Assert.False(source.isPlaying);
         float pausedAt = source.time;
         Assert.InRange(pausedAt, 0.9f, 1.1f);
@@ -163,7 +155,7 @@ public class AudioTests
 
         Host.Run(1f);
         Assert.Equal(pausedAt, source.time);
-        Click();
+        Scene.Click(ScreenCentre);
         Assert.True(source.isPlaying);
         Assert.Equal("Listen", s.Label.text);
         Assert.False(s.PauseIcon.activeSelf);
@@ -172,7 +164,7 @@ public class AudioTests
 
         Host.Run(2.5f);
         Assert.False(source.isPlaying);
-        Click();
+        Scene.Click(ScreenCentre);
         Assert.True(source.isPlaying);
         Assert.True(source.time < 0.1f);
     }
@@ -185,7 +177,7 @@ public class AudioTests
         new GameObject("EventSystem").AddComponent<EventSystem>();
 
         Host.PointerOverUI = true;
-        Click();
+        Scene.Click(ScreenCentre);
         Assert.False(source.isPlaying);
 
         Host.PointerOverUI = false;
@@ -208,7 +200,7 @@ public class AudioTests
     {
         var s = Voice();
         s.Spot.name = "Unknown";
-        Click();
+        Scene.Click(ScreenCentre);
         Assert.True(Host.Logged(LogType.Warning, "Sound Group 'Unknown' didn't play"));
         Assert.False(Source(s.Group).isPlaying);
     }
@@ -442,7 +434,7 @@ public class AudioTests
         var z = Zones(voice.Player);
         Host.Frame();
         z.Player.position = new Vector3(1f, 0f, 11f);
-        Click();
+        Scene.Click(ScreenCentre);
         Assert.True(voice.Player.IsClipAudible);
 
         z.Fill.fillAmount = 1f;

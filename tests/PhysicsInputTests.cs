@@ -37,15 +37,6 @@ public class PhysicsInputTests
         return (flycam, rig, camera, spots);
     }
 
-    private static void Click(Vector3 at)
-    {
-        Host.MousePosition = at;
-        Host.PressMouse();
-        Host.Frame();
-        Host.ReleaseMouse();
-        Host.Frame();
-    }
-
     // ---------- J19 ExtendedFlycam ----------
 
     [Fact]
@@ -62,7 +53,7 @@ public class PhysicsInputTests
 
         Host.Frame();
         Assert.False(spots[0].gameObject.activeSelf || spots[2].gameObject.activeSelf);
-        Click(ScreenCentre);
+        Scene.Click(ScreenCentre);
         Assert.Same(spots[1].gameObject, clicked);
         Assert.True(flycam.IsMovingToHotspot());
 
@@ -97,7 +88,7 @@ public class PhysicsInputTests
         flycam.OnHotspotClicked.AddListener(h => clicked = h);
 
         Host.Frame();
-        Click(new Vector3(1440f, 540f, 0f));
+        Scene.Click(new Vector3(1440f, 540f, 0f));
         Assert.Same(far.gameObject, clicked);
     }
 
@@ -471,7 +462,7 @@ public class PhysicsInputTests
     {
         var (fsm, detected, position) = DoubleClickMachine();
         Host.Frame();
-        Click(new Vector3(100f, 100f, 0f));
+        Scene.Click(new Vector3(100f, 100f, 0f));
         Host.MousePosition = new Vector3(110f, 100f, 0f);
         Host.PressMouse();
         Host.Frame();
@@ -486,11 +477,11 @@ public class PhysicsInputTests
     {
         var (fsm, detected, _) = DoubleClickMachine();
         Host.Frame();
-        Click(new Vector3(100f, 100f, 0f));
+        Scene.Click(new Vector3(100f, 100f, 0f));
         Host.Touches(Host.Touch(0, new Vector2(100f, 100f), TouchPhase.Began));
         Host.Frame();
         Host.Run(0.5f);
-        Click(new Vector3(100f, 100f, 0f));
+        Scene.Click(new Vector3(100f, 100f, 0f));
         Host.Frame();
         Assert.Equal("Listen", fsm.ActiveStateName);
         Assert.False(detected.Value);

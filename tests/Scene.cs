@@ -14,6 +14,16 @@ public static class Scene
         return (console, text, group);
     }
 
+    // A left click: pressed in one frame, released in the next.
+    public static void Click(Vector3 at)
+    {
+        Host.MousePosition = at;
+        Host.PressMouse();
+        Host.Frame();
+        Host.ReleaseMouse();
+        Host.Frame();
+    }
+
     public static GameObject Child(GameObject parent, string name)
     {
         var go = new GameObject(name);

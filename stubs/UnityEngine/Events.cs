@@ -39,7 +39,7 @@ namespace UnityEngine.Events
 
 namespace UnityEngine
 {
-    public struct Keyframe
+    internal struct Keyframe
     {
         public float time, value, inTangent, outTangent;
 
@@ -57,7 +57,7 @@ namespace UnityEngine
     {
         private readonly Keyframe[] _keys;
 
-        public AnimationCurve(params Keyframe[] keys) { _keys = keys; }
+        private AnimationCurve(params Keyframe[] keys) { _keys = keys; }
 
         public static AnimationCurve Linear(float timeStart, float valueStart, float timeEnd, float valueEnd)
         {

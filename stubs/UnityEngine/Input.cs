@@ -5,7 +5,7 @@ using System.Linq;
 
 namespace UnityEngine
 {
-    public enum KeyCode { None = 0, C = 99, P = 112, RightShift = 303, LeftShift = 304, RightControl = 305, LeftControl = 306 }
+    public enum KeyCode { C = 99, P = 112, RightShift = 303, LeftShift = 304, RightControl = 305, LeftControl = 306 }
 
     public enum TouchPhase { Began, Moved, Stationary, Ended, Canceled }
 

@@ -248,7 +248,6 @@ namespace UnityEngine
 
         public Bounds(Vector3 center, Vector3 size) { this.center = center; extents = size * 0.5f; }
 
-        public Vector3 size => extents * 2f;
         public Vector3 min => center - extents;
         public Vector3 max => center + extents;
 
@@ -264,7 +263,6 @@ namespace UnityEngine
         public Ray(Vector3 origin, Vector3 direction) { this.origin = origin; _direction = direction.normalized; }
 
         public Vector3 direction => _direction;
-        public Vector3 GetPoint(float distance) => origin + _direction * distance;
     }
 
     public struct LayerMask

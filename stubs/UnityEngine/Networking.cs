@@ -32,12 +32,8 @@ namespace UnityEngine.Networking
 
         public UnityWebRequestAsyncOperation SendWebRequest()
         {
-            if (!_url.StartsWith("file://"))
-            {
-                result = Result.ConnectionError;
-                error = "Cannot connect to destination host";
-            }
-            else if (!File.Exists(_url.Substring(7)))
+            // Only file:// URLs can be served: the machine has no network.
+            if (!_url.StartsWith("file://") || !File.Exists(_url.Substring(7)))
             {
                 result = Result.ConnectionError;
                 error = "Cannot connect to destination host";

@@ -61,10 +61,6 @@ namespace UnityEngine
             return new Vector3(q.x / localScale.x, q.y / localScale.y, q.z / localScale.z);
         }
 
-        public Vector3 TransformDirection(Vector3 direction) => rotation * direction;
-
-        public Vector3 InverseTransformDirection(Vector3 direction) => Quaternion.Inverse(rotation) * direction;
-
         public void SetParent(Transform newParent, bool worldPositionStays = true)
         {
             if (ReferenceEquals(newParent, _parent)) return;

@@ -22,7 +22,6 @@ namespace UnityEngine.Video
         public event ErrorEventHandler errorReceived;
 
         private bool _preparing;
-        private float _directVolume = 1f;
 
         public bool playOnAwake { get; set; } = true;
         public VideoSource source { get; set; }
@@ -43,8 +42,7 @@ namespace UnityEngine.Video
 
         public void EnableAudioTrack(ushort trackIndex, bool enabled) { }
         public void SetTargetAudioSource(ushort trackIndex, AudioSource source) { }
-        public void SetDirectAudioVolume(ushort trackIndex, float volume) => _directVolume = volume;
-        public float GetDirectAudioVolume(ushort trackIndex) => _directVolume;
+        public void SetDirectAudioVolume(ushort trackIndex, float volume) { }
 
         public void Prepare()
         {
