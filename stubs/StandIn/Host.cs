@@ -12,7 +12,6 @@ using UnityEngine.UI;
 using UnityEngine.Video;
 using UnityEngine.XR.Interaction.Toolkit.Locomotion.Teleportation;
 using UnityEngine.XR.Management;
-using Object = UnityEngine.Object;
 
 namespace StandIn
 {

@@ -223,7 +223,6 @@ namespace UnityEngine
         // arrays and lists, and instances of [Serializable] classes such as UnityEvents.
         internal static void FillSerializedDefaults(Component c)
         {
-            if (c.GetType().Assembly == typeof(Engine).Assembly) return;
             for (var t = c.GetType(); t != null && t.Assembly != typeof(Engine).Assembly; t = t.BaseType)
             {
                 foreach (var f in t.GetFields(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly))

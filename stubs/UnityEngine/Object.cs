@@ -88,8 +88,6 @@ namespace UnityEngine
             Engine.ChangeActivation(this, () => _activeSelf = value);
         }
 
-        internal void SetActiveAfter(Action change) => Engine.ChangeActivation(this, change);
-
         public bool CompareTag(string value) => tag == value;
 
         public T AddComponent<T>() where T : Component => (T)AddComponent(typeof(T));

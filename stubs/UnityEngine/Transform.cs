@@ -67,7 +67,8 @@ namespace UnityEngine
             Vector3 worldPosition = position;
             Quaternion worldRotation = rotation;
             Vector3 worldScale = lossyScale;
-            gameObject.SetActiveAfter(() =>
+            // Moving under another parent can change whether the object is active in the hierarchy.
+            Engine.ChangeActivation(gameObject, () =>
             {
                 _parent?._children.Remove(this);
                 _parent = newParent;
