@@ -21,9 +21,7 @@ public class PhysicsInputTests
     // A rig with the flycam on its camera, and three hotspots (layer 6) 20 m apart straight ahead.
     private static (ExtendedFlycam Flycam, Transform Rig, Camera Camera, Transform[] Spots) FlycamScene(int start, params (string, object)[] fields)
     {
-        var rig = new GameObject("Rig").transform;
-        var camera = Scene.MainCamera(Vector3.zero);
-        camera.transform.SetParent(rig, false);
+        var (rig, camera) = Scene.CameraRig("Rig");
         var parent = new GameObject("Hotspots");
         var spots = new Transform[3];
         for (int i = 0; i < 3; i++)
@@ -72,9 +70,7 @@ public class PhysicsInputTests
     [Fact]
     public void FlycamHitsOffCentreUnderRotatedScaledParentPastTriggersAndOtherLayers()
     {
-        var rig = new GameObject("Rig").transform;
-        var camera = Scene.MainCamera(Vector3.zero);
-        camera.transform.SetParent(rig, false);
+        var (rig, camera) = Scene.CameraRig("Rig");
         var parent = new GameObject("Hotspots").transform;
         parent.rotation = Quaternion.Euler(0f, 90f, 0f);
         parent.localScale = new Vector3(2f, 2f, 2f);
@@ -397,9 +393,7 @@ public class PhysicsInputTests
     [Fact]
     public void BoundsRecoveryPullsTheOriginBackToTheLeash()
     {
-        var origin = new GameObject("XR Origin").transform;
-        var camera = Scene.MainCamera(Vector3.zero);
-        camera.transform.SetParent(origin, false);
+        var (origin, camera) = Scene.CameraRig("XR Origin");
         var anchor = new GameObject("Anchor").transform;
         var recovery = Host.Add<VRBoundsRecovery>(new GameObject("Recovery"), ("xrOrigin", origin), ("anchor", anchor));
         int engaged = 0, released = 0;
@@ -428,9 +422,7 @@ public class PhysicsInputTests
     [Fact]
     public void BoundsRecoveryHoldsThePushUntilObscured()
     {
-        var origin = new GameObject("XR Origin").transform;
-        var camera = Scene.MainCamera(Vector3.zero);
-        camera.transform.SetParent(origin, false);
+        var (origin, camera) = Scene.CameraRig("XR Origin");
         var detector = Host.Add<VRWallClipDetector>(new GameObject("Detector"));
         Host.Add<VRBoundsRecovery>(new GameObject("Recovery"),
             ("xrOrigin", origin), ("anchor", new GameObject("Anchor").transform), ("onlyWhileObscured", true), ("detector", detector));

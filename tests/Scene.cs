@@ -38,6 +38,15 @@ public static class Scene
         return go.AddComponent<Camera>();
     }
 
+    // A rig whose child is the main camera, as in an XR origin or a flycam rig.
+    public static (Transform Rig, Camera Camera) CameraRig(string name)
+    {
+        var rig = new GameObject(name).transform;
+        var camera = MainCamera(Vector3.zero);
+        camera.transform.SetParent(rig, false);
+        return (rig, camera);
+    }
+
     public static BoxCollider Box(string name, Vector3 position, Vector3 size, int layer = 0)
     {
         var go = new GameObject(name) { layer = layer };
