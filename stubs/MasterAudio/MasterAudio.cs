@@ -42,14 +42,17 @@ namespace DarkTonic.MasterAudio
             _stopAfterFade = stopAfterFade;
             _fadeDone = done;
             _fading = true;
-            if (seconds <= 0f) StepFade(1f);
+            if (seconds <= 0f)
+            {
+                StepFade(1f);
+                ApplyVolumes();
+            }
         }
 
         private void StepFade(float dt)
         {
             if (!_fading) return;
             groupMasterVolume = Mathf.MoveTowards(groupMasterVolume, _fadeTarget, _fadeRate * dt);
-            ApplyVolumes();
             if (groupMasterVolume != _fadeTarget) return;
             _fading = false;
             if (_stopAfterFade) MasterAudio.StopVariations(this);
