@@ -71,12 +71,13 @@ public class FoveatedRenderingController : MonoBehaviour
             // Subsystem may start later than OnEnable; retry until it's live.
             AcquireDisplay();
             if (_display == null || !_display.running) return;
+            force = true;
         }
 
         // Clamped again because the field can be set directly, bypassing SetLevel.
         float level = Mathf.Clamp01(foveationLevel);
-        // Unforced calls skip the write when the level is unchanged. OnEnable and SetLevel force
-        // it.
+        // Unforced calls skip the write when the level is unchanged. OnEnable, SetLevel and a
+        // newly acquired display force it.
         if (!force && Mathf.Approximately(level, _lastApplied)) return;
 
         _display.foveatedRenderingLevel = level;

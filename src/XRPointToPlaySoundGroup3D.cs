@@ -573,7 +573,7 @@ public class XRPointToPlaySoundGroup3D : MonoBehaviour
     }
 
     /// <summary>Start (or restart) a Master Audio Sound Group at a world position.
-    /// Stops the group (and a paused previous clip) first, then resets group volume to fullVolume.</summary>
+    /// Stops the group (and a previous clip, paused or playing) first, then resets group volume to fullVolume.</summary>
     public void PlayClipAtTransform(string clipName, Transform where)
     {
         // A missing transform is ignored silently, because 3D playback needs a position.
@@ -599,6 +599,11 @@ public class XRPointToPlaySoundGroup3D : MonoBehaviour
                 MasterAudio.StopAllOfSound(_lastClipName);
             RestorePauseSideEffects();
             _isPaused = false;
+        }
+        else if (_clipActive && !string.IsNullOrEmpty(_lastClipName) && _lastClipName != clipName)
+        {
+            // Switching to a different hotspot: cut the previous clip instantly.
+            MasterAudio.StopAllOfSound(_lastClipName);
         }
 
         // Stopping first makes a replay of the same group start from the beginning instead of

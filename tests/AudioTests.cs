@@ -211,9 +211,11 @@ public class AudioTests
     public void TriggerPointsPlaysPausesAndDrawsTheBeam()
     {
         const string trigger = "<XRController>{RightHand}/triggerPressed";
-        var group = Groups(("VO_1", new[] { 3f }))["VO_1"];
-        var source = Source(group);
+        var groups = Groups(("VO_1", new[] { 3f }), ("VO_2", new[] { 3f }));
+        var source = Source(groups["VO_1"]);
+        var second = Source(groups["VO_2"]);
         Scene.Box("VO_1", new Vector3(0f, 0f, 5f), Vector3.one);
+        Scene.Box("VO_2", new Vector3(-5f, 0f, 0f), Vector3.one);
         var controller = new GameObject("Right Controller");
         var hover = new GameObject("Hover Hint");
         var fill = new GameObject("Ring").AddComponent<Image>();
@@ -244,11 +246,17 @@ public class AudioTests
         Assert.Equal(pointer.lineDefaultColor.a, line.startColor.a);
         Assert.True(hover.activeSelf);
 
+        controller.transform.rotation = Quaternion.Euler(0f, -90f, 0f);
+        Host.PressBinding(trigger);
+        Host.Frame();
+        Assert.True(second.isPlaying);
+        Assert.False(source.isPlaying);
+
         fill.fillAmount = 0.7f;
         pointer.FadeOutCurrent(0.5f);
         Assert.Equal(0f, fill.fillAmount);
         Host.Run(0.6f);
-        Assert.False(source.isPlaying);
+        Assert.False(second.isPlaying);
     }
 
     // ---------- J33 MasterAudioGetGroupClipLength, J34 MasterAudioGetGroupClipTimeRemaining ----------

@@ -345,7 +345,9 @@ public class EngineCoreTests
         Host.Frame(0.1f);
         Assert.Equal(4.25f, go.transform.position.magnitude, 3);
 
-        roam.SetInitialRotation(new Vector3(0f, 180f, 0f));
-        Assert.Equal(180f, go.transform.eulerAngles.y, 2);
+        roam.SetInitialRotation(new Vector3(350f, 180f, 0f));
+        Host.Run(2f);
+        Assert.Equal(350f, go.transform.eulerAngles.x, 1);
+        Assert.Equal(180f, go.transform.eulerAngles.y, 1);
     }
 }

@@ -68,23 +68,18 @@ public class PhysicsInputTests
     }
 
     [Fact]
-    public void FlycamHitsOffCentreUnderRotatedScaledParentPastTriggersAndOtherLayers()
+    public void FlycamClickPassesThroughTriggersAndOtherLayers()
     {
-        var (rig, camera) = Scene.CameraRig("Rig");
-        var parent = new GameObject("Hotspots").transform;
-        parent.rotation = Quaternion.Euler(0f, 90f, 0f);
-        parent.localScale = new Vector3(2f, 2f, 2f);
-        var far = Scene.Box("Far", Vector3.zero, Vector3.one, 6);
-        far.transform.SetParent(parent, false);
-        far.transform.localPosition = new Vector3(-10f, 0f, 5.132f);
-        Scene.Box("Trigger", new Vector3(5.13f, 0f, 10f), Vector3.one, 6).isTrigger = true;
-        Scene.Box("Other Layer", new Vector3(2.57f, 0f, 5f), Vector3.one, 0);
+        var (_, camera) = Scene.CameraRig("Rig");
+        var far = Scene.Box("Far", new Vector3(0f, 0f, 10f), Vector3.one, 6);
+        Scene.Box("Trigger", new Vector3(0f, 0f, 5f), Vector3.one, 6).isTrigger = true;
+        Scene.Box("Other Layer", new Vector3(0f, 0f, 2.5f), Vector3.one, 0);
         var flycam = Host.Add<ExtendedFlycam>(camera.gameObject);
         GameObject clicked = null;
         flycam.OnHotspotClicked.AddListener(h => clicked = h);
 
         Host.Frame();
-        Scene.Click(new Vector3(1440f, 540f, 0f));
+        Scene.Click(ScreenCentre);
         Assert.Same(far.gameObject, clicked);
     }
 

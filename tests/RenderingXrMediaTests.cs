@@ -198,7 +198,7 @@ public class RenderingXrMediaTests
         Assert.True(Host.Logged(LogType.Warning, "no running XRDisplaySubsystem"));
 
         Host.HeadsetPresent = true;
-        Host.Add<RuntimeXRToggle>(new GameObject("XR"));
+        var xr = Host.Add<RuntimeXRToggle>(new GameObject("XR"));
         Host.Run(0.1f);
         XRDisplaySubsystem display = Display();
         Assert.Equal(0.7f, display.foveatedRenderingLevel);
@@ -206,6 +206,12 @@ public class RenderingXrMediaTests
 
         foveation.SetLevel(1.5f);
         Assert.Equal(1f, display.foveatedRenderingLevel);
+
+        xr.ToggleXR(false);
+        xr.ToggleXR(true);
+        Host.Run(0.1f);
+        Assert.NotSame(display, Display());
+        Assert.Equal(1f, Display().foveatedRenderingLevel);
     }
 
     // ---------- J41-J44 teleportation ----------

@@ -1,4 +1,4 @@
-// Stand-in for Unity's physics queries: box, sphere and mesh (as its box) colliders, Rigidbody, Raycast, SphereCast and CheckSphere from geometry.
+// Stand-in for Unity's physics queries: box, sphere and mesh (as the unit cube) colliders, Rigidbody, Raycast, SphereCast and CheckSphere from geometry.
 using System;
 using System.Linq;
 
@@ -30,7 +30,7 @@ namespace UnityEngine
         public Vector3 angularVelocity { get; set; }
     }
 
-    // Box-shaped by default (BoxCollider, and MeshCollider through its mesh bounds); SphereCollider overrides.
+    // Box-shaped by default (BoxCollider, and MeshCollider as the unit cube); SphereCollider overrides.
     public abstract class Collider : Component
     {
         public bool enabled { get; set; } = true;
@@ -41,8 +41,6 @@ namespace UnityEngine
         internal virtual Vector3 LocalCenter => Vector3.zero;
         internal virtual Vector3 LocalSize => Vector3.one;
 
-        // Cast gives the distance along the unit direction to where a sphere of the given radius
-        // first touches the shape; false when it misses or already overlaps at the origin.
         public virtual Bounds bounds
         {
             get
@@ -68,6 +66,8 @@ namespace UnityEngine
             return clamped == p ? position : transform.TransformPoint(clamped);
         }
 
+        // Cast gives the distance along the unit direction to where a sphere of the given radius
+        // first touches the shape; false when it misses or already overlaps at the origin.
         internal virtual bool Cast(Vector3 origin, Vector3 direction, float radius, out float distance)
         {
             distance = 0f;

@@ -1,4 +1,4 @@
-// Stand-in for UnityEngine.Video.VideoPlayer: a plain decoder that prepares from the file at its url (length from the MP4 header) and advances with the frame clock.
+// Stand-in for UnityEngine.Video.VideoPlayer: a plain decoder that prepares from the file at its url (length and sound tracks from the MP4 headers) and advances with the frame clock.
 using System;
 using System.IO;
 using System.Text;
@@ -22,6 +22,7 @@ namespace UnityEngine.Video
         public event ErrorEventHandler errorReceived;
 
         private bool _preparing;
+        private ushort _soundTracks;
 
         public bool playOnAwake { get; set; } = true;
         public VideoSource source { get; set; }
@@ -37,7 +38,7 @@ namespace UnityEngine.Video
         public double time { get; set; }
         public double length { get; private set; }
         public ushort controlledAudioTrackCount { get; set; }
-        public ushort audioTrackCount => isPrepared ? controlledAudioTrackCount : (ushort)0;
+        public ushort audioTrackCount => isPrepared ? _soundTracks : (ushort)0;
         public VideoAudioOutputMode audioOutputMode { get; set; } = VideoAudioOutputMode.Direct;
 
         public void EnableAudioTrack(ushort trackIndex, bool enabled) { }
@@ -65,13 +66,15 @@ namespace UnityEngine.Video
             {
                 _preparing = false;
                 string path = url != null && url.StartsWith("file://") ? url.Substring(7) : url;
-                double? seconds = File.Exists(path) ? ReadDuration(File.ReadAllBytes(path)) : null;
+                byte[] data = File.Exists(path) ? File.ReadAllBytes(path) : null;
+                double? seconds = data != null ? ReadDuration(data) : null;
                 if (seconds == null)
                 {
                     errorReceived?.Invoke(this, $"Cannot read file {url}");
                     return;
                 }
                 length = seconds.Value;
+                _soundTracks = CountSoundTracks(data);
                 isPrepared = true;
                 return;
             }
@@ -100,6 +103,19 @@ namespace UnityEngine.Video
             return timescale == 0 ? (double?)null : (double)duration / timescale;
         }
 
+        // Each track's handler box (hdlr) names its media type after version, flags and a
+        // reserved word; sound tracks say "soun".
+        private static ushort CountSoundTracks(byte[] data)
+        {
+            ushort count = 0;
+            byte[] hdlr = Encoding.ASCII.GetBytes("hdlr");
+            for (int at = IndexOf(data, hdlr); at >= 0 && at + 16 <= data.Length; at = IndexOf(data, hdlr, at + 4))
+            {
+                if (Encoding.ASCII.GetString(data, at + 12, 4) == "soun") count++;
+            }
+            return count;
+        }
+
         private static ulong ReadBig(byte[] data, int offset, int count)
         {
             ulong v = 0;
@@ -107,9 +123,9 @@ namespace UnityEngine.Video
             return v;
         }
 
-        private static int IndexOf(byte[] data, byte[] pattern)
+        private static int IndexOf(byte[] data, byte[] pattern, int start = 0)
         {
-            for (int i = 0; i + pattern.Length <= data.Length; i++)
+            for (int i = start; i + pattern.Length <= data.Length; i++)
             {
                 int j = 0;
                 while (j < pattern.Length && data[i + j] == pattern[j]) j++;

@@ -22,14 +22,14 @@ namespace AwesomeTechnologies.Demo
             // SetInitialRotation changes the reset target later.
             initialRotationEuler = transform.eulerAngles;
             _rotationX = initialRotationEuler.y;
-            _rotationY = initialRotationEuler.x;
+            _rotationY = -Mathf.DeltaAngle(0f, initialRotationEuler.x);
         }
 
         void Start()
         {
             // Re-read in Start so that rotation changes made by other Awake methods are kept.
             _rotationX = transform.eulerAngles.y;
-            _rotationY = transform.eulerAngles.x;
+            _rotationY = -Mathf.DeltaAngle(0f, transform.eulerAngles.x);
         }
 
         void Update()
@@ -71,7 +71,7 @@ namespace AwesomeTechnologies.Demo
             // The angle fields are synced with the transform so the next Update does not slerp
             // back to the old angles.
             _rotationX = initialRotationEuler.y;
-            _rotationY = initialRotationEuler.x;
+            _rotationY = -Mathf.DeltaAngle(0f, initialRotationEuler.x);
         }
         public void SetInitialRotation(Vector3 newInitialRotationEuler)
         {
