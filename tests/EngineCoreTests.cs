@@ -346,8 +346,9 @@ public class EngineCoreTests
         Assert.Equal(4.25f, go.transform.position.magnitude, 3);
 
         roam.SetInitialRotation(new Vector3(350f, 180f, 0f));
+        Assert.Equal(180f, go.transform.eulerAngles.y, 2);
         Host.Run(2f);
-        Assert.Equal(350f, go.transform.eulerAngles.x, 1);
-        Assert.Equal(180f, go.transform.eulerAngles.y, 1);
+        Assert.Equal(350f, go.transform.eulerAngles.x, 2);
+        Assert.Equal(180f, go.transform.eulerAngles.y, 2);
     }
 }
