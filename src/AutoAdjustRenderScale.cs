@@ -28,9 +28,9 @@ public class AutoAdjustRenderScale : MonoBehaviour
         // Auto-resolve if not assigned in the Inspector.
         if (urpAsset == null)
         {
-            // A null pipeline leaves urpAsset null, which AdjustRenderScale checks for. A pipeline
-            // of another type fails this cast.
-            urpAsset = (UniversalRenderPipelineAsset)UnityEngine.Rendering.GraphicsSettings.currentRenderPipeline;
+            // A null pipeline, or one of another type, leaves urpAsset null, which
+            // AdjustRenderScale checks for.
+            urpAsset = UnityEngine.Rendering.GraphicsSettings.currentRenderPipeline as UniversalRenderPipelineAsset;
         }
     }
 

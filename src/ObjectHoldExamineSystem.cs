@@ -128,8 +128,9 @@ public class ObjectHoldExamineSystem : MonoBehaviour
         }
 
         // A request during either move is ignored, so the running coroutine keeps sole control of
-        // the transform.
-        if (isMoving)
+        // the transform. So is one while an object is held, which would overwrite the stored
+        // original pose with the held one.
+        if (isMoving || isHeld)
         {
             return;
         }

@@ -14,7 +14,7 @@ using UnityEngine.XR.Interaction.Toolkit.Locomotion.Teleportation;
 /// watched interactable's own "teleporting" event.
 ///
 /// Arrival at an unwatched destination fires onArrived(null) only if
-/// fireForUnwatchedDestinations is enabled.
+/// fireForUnwatchedDestinations is enabled, or nothing is watched at all.
 /// </summary>
 public class TeleportArrivalNotifier : MonoBehaviour
 {
@@ -108,8 +108,8 @@ public class TeleportArrivalNotifier : MonoBehaviour
         _pendingDestination = null;
 
         // A teleport to an unwatched destination sets nothing pending, so arrived is null here and
-        // this teleport is ignored unless the option is on.
-        if (arrived == null && !fireForUnwatchedDestinations)
+        // this teleport is ignored unless the option is on or no destination is watched.
+        if (arrived == null && !fireForUnwatchedDestinations && _handlers.Count > 0)
             return;
 
         if (verboseLogging)

@@ -95,7 +95,9 @@ public class ToggleChildButtons : MonoBehaviour
 
     private void ApplyState(bool instant = false)
     {
-        Button[] buttons = GetComponentsInChildren<Button>(includeInactiveChildren);
+        // Buttons hidden by SetGameObjectActive are inactive, so that mode always looks at
+        // inactive children too, or they could never be shown again.
+        Button[] buttons = GetComponentsInChildren<Button>(includeInactiveChildren || toggleMode == ToggleMode.SetGameObjectActive);
 
         foreach (Button b in buttons)
         {

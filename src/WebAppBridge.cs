@@ -59,12 +59,12 @@ public class WebAppBridge : MonoBehaviour
         bool installed = status == "installed";
 
         // The serialized reference wins. GameObject.Find is only a fallback and finds active
-        // objects only, so it cannot find buttons this method already hid.
+        // objects only, so what it finds is kept for when this method has hidden it.
         GameObject target = browserButtons;
 
         if (target == null)
         {
-            target = GameObject.Find("BrowserButtons");
+            target = browserButtons = GameObject.Find("BrowserButtons");
         }
 
         if (target != null)
@@ -87,7 +87,7 @@ public class WebAppBridge : MonoBehaviour
 
         if (target == null)
         {
-            target = GameObject.Find("InstallWebApp");
+            target = installWebAppButton = GameObject.Find("InstallWebApp");
         }
 
         if (target != null)

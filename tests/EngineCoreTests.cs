@@ -182,7 +182,7 @@ public class EngineCoreTests
     }
 
     [Fact]
-    public void ToggleChildButtonsInteractableModeAndMissingButtonWarning()
+    public void ToggleChildButtonsInteractableModeHiddenButtonsAndMissingButtonWarning()
     {
         var root = new GameObject("Root");
         root.SetActive(false);
@@ -194,6 +194,14 @@ public class EngineCoreTests
 
         toggle.SetOff();
         Assert.False(child.interactable);
+        Assert.True(child.gameObject.activeSelf);
+
+        // Buttons this component hid are inactive, yet must come back without includeInactiveChildren.
+        toggle.toggleMode = ToggleChildButtons.ToggleMode.SetGameObjectActive;
+        toggle.includeInactiveChildren = false;
+        toggle.SetOff();
+        Assert.False(child.gameObject.activeSelf);
+        toggle.SetOn();
         Assert.True(child.gameObject.activeSelf);
 
         new GameObject("Lonely").AddComponent<ToggleChildButtons>();
@@ -214,7 +222,7 @@ public class EngineCoreTests
         bridge.SetInstalledStatus("installed");
         Assert.False(browserButtons.activeSelf);
         bridge.SetInstalledStatus("Installed");
-        Assert.True(Host.Logged(LogType.Warning, "BrowserButtons object was not found"));
+        Assert.True(browserButtons.activeSelf);
 
         bridge.SetInstallAvailable("true");
         Assert.True(install.activeSelf);

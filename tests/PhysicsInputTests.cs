@@ -68,6 +68,19 @@ public class PhysicsInputTests
     }
 
     [Fact]
+    public void FlycamOutsideAdjacentModeShowsTheHotspotJustLeftAgain()
+    {
+        var (flycam, _, _, spots) = FlycamScene(0, ("OnlyEnableAdjacentHotspots", false));
+        Host.Frame();
+        Assert.False(spots[0].gameObject.activeSelf);
+        Scene.Click(ScreenCentre);
+        Host.Run(1.5f);
+        Assert.Same(spots[1].gameObject, flycam.GetArrivedHotspot());
+        Assert.True(spots[0].gameObject.activeSelf && spots[2].gameObject.activeSelf);
+        Assert.False(spots[1].gameObject.activeSelf);
+    }
+
+    [Fact]
     public void FlycamClickPassesThroughTriggersAndOtherLayers()
     {
         var (_, camera) = Scene.CameraRig("Rig");

@@ -146,6 +146,9 @@ public class RenderingXrMediaTests
         Host.Run(1f);
         Assert.Equal(0.7f, vase.transform.localPosition.z, 2);
 
+        // A second pick-up while holding must not take the held pose as the one to restore.
+        examine.PickUp();
+        Host.Run(0.7f);
         examine.PutBack();
         Host.Run(0.7f);
         Assert.Same(shelf.transform, vase.transform.parent);
@@ -254,6 +257,13 @@ public class RenderingXrMediaTests
         Host.Set(notifier, "fireForUnwatchedDestinations", true);
         Host.Teleport(t.Provider, t.B, t.Rig);
         Assert.Equal(new[] { t.A, null }, arrivals);
+
+        // With nothing watched, every teleport counts.
+        var any = Host.Add<TeleportArrivalNotifier>(new GameObject("Any Arrival"));
+        var anyArrivals = new List<BaseTeleportationInteractable>();
+        Host.Get<TeleportArrivalNotifier.TeleportArrivedEvent>(any, "onArrived").AddListener(anyArrivals.Add);
+        Host.Teleport(t.Provider, t.A, t.Rig);
+        Assert.Equal(new BaseTeleportationInteractable[] { null }, anyArrivals);
     }
 
     [Fact]

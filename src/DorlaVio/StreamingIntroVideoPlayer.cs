@@ -516,6 +516,10 @@ namespace DorlaVio
 
         private void HandleErrorReceived(VideoPlayer vp, string message)
         {
+            // An error while preparing ends the wait, so no timeout error follows it.
+            if (!vp.isPrepared)
+                Stop();
+
             RaiseError(message);
         }
 
@@ -523,6 +527,13 @@ namespace DorlaVio
         {
             LogError(message);
             onVideoError?.Invoke(message);
+        }
+
+        private void OnEnable()
+        {
+            // Re-adds the handlers OnDisable removed, once Play has set the player up.
+            if (_playbackUrl != null)
+                Subscribe();
         }
 
         private void OnDisable()

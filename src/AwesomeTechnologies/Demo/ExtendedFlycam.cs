@@ -565,6 +565,13 @@ namespace AwesomeTechnologies.Demo
             Vector3 hotspotForward = hotspot.forward;
             GameObject hotspotGameObject = hotspot.gameObject;
 
+            // Outside adjacent mode only the current hotspot is hidden, so the one being left is
+            // shown again.
+            if (!OnlyEnableAdjacentHotspots && _currentDisabledHotspot != null)
+            {
+                _currentDisabledHotspot.SetActive(true);
+            }
+
             // The destination becomes "current" as soon as the move starts, while _arrivedHotspot
             // keeps the previous hotspot until arrival.
             _currentDisabledHotspot = hotspotGameObject;

@@ -10,7 +10,7 @@ namespace DorlaVio.UI
     /// displays it inside a TextMeshPro (uGUI) TMP_Text field at runtime.
     ///
     /// The file is read through UnityWebRequest using a file:// URI built from
-    /// Application.streamingAssetsPath.
+    /// Application.streamingAssetsPath (used as it is where it is already a URL).
     ///
     /// Typical use: attach to a Canvas text element, place the credits file
     /// under &lt;Project&gt;/Assets/StreamingAssets/ (e.g.
@@ -112,7 +112,8 @@ namespace DorlaVio.UI
 
         /// <summary>
         /// Builds a file:// URI for a file under StreamingAssets from
-        /// Application.streamingAssetsPath and the given relative path.
+        /// Application.streamingAssetsPath and the given relative path. Where the root is already
+        /// a URL (jar:file:// on Android, http on WebGL), no scheme is added.
         /// </summary>
         private static string BuildStreamingAssetUrl(string relativeFilePath)
         {
@@ -120,7 +121,7 @@ namespace DorlaVio.UI
             // and never a doubled separator after the root.
             string trimmed = relativeFilePath.TrimStart('/');
             string root = Application.streamingAssetsPath;
-            return "file://" + root + "/" + trimmed;
+            return (root.Contains("://") ? "" : "file://") + root + "/" + trimmed;
         }
     }
 }
