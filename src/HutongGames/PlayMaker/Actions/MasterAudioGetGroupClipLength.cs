@@ -1,5 +1,4 @@
 using System.Linq;
-using System.Linq;
 using UnityEngine;
 using HutongGames.PlayMaker;
 using HutongGames.PlayMaker.Actions;
