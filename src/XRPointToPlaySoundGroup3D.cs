@@ -9,7 +9,7 @@ using TMPro;
 using UnityEngine.UI;
 
 /// <summary>
-/// XR / VR version of PointToPlaySoundGroup3D. Instead of a mouse pointer + left-click,
+/// XR / VR version of ClickToPlaySoundGroup3D. Instead of a mouse pointer + left-click,
 /// it casts a ray from a controller transform and fires it when a button action is pressed.
 ///
 /// Each time the trigger fires, a straight ray is cast from the Raycast Origin's position
@@ -224,11 +224,11 @@ public class XRPointToPlaySoundGroup3D : MonoBehaviour
     // The currently/last active clip, so the same sound name can toggle
     // pause/resume without restarting.
     private bool _clipActive;
+    private bool _isPaused;
     /// <summary>
     /// Set by FadeOutCurrent and cleared when the fade finishes or is cancelled. While it is set,
     /// pulls go through the retrigger rule.
     /// </summary>
-    private bool _isPaused;
     private bool _isFading;
     // Time of the last play/toggle, used to debounce same-clip pulls.
     private float _lastTriggerTime = -999f;
@@ -612,13 +612,13 @@ public class XRPointToPlaySoundGroup3D : MonoBehaviour
         // The group always starts at fullVolume, whatever happened to its volume before this play.
         MasterAudio.SetGroupVolume(clipName, fullVolume);     // safe reset to design volume
 
-        PlaySoundResult bgResult = followTransform
+        PlaySoundResult result = followTransform
             ? MasterAudio.PlaySound3DFollowTransform(clipName, where)
             : MasterAudio.PlaySound3DAtTransform(clipName, where);
 
         // On failure the tracked variation is cleared, so IsCurrentVariationPlaying stays false
         // and a retry on the same name plays fresh.
-        if (bgResult == null || !bgResult.SoundPlayed)
+        if (result == null || !result.SoundPlayed)
         {
             Debug.LogWarning($"[SoundGroup3D XR] Sound Group '{clipName}' didn't play. Check the group exists, the name matches, and it isn't at its voice limit.", where);
             _currentVariation = null;
@@ -627,7 +627,7 @@ public class XRPointToPlaySoundGroup3D : MonoBehaviour
         }
         else
         {
-            _currentVariation = bgResult.ActingVariation;
+            _currentVariation = result.ActingVariation;
             _clipActive = true;
 
             // Remember where this was played and which exact clip the variation
@@ -647,7 +647,7 @@ public class XRPointToPlaySoundGroup3D : MonoBehaviour
         }
 
         if (diagnosticLogging)
-            Debug.Log($"[SoundGroup3D DIAG] PLAY group '{clipName}' | SoundPlayed={bgResult != null && bgResult.SoundPlayed} | {DescribeVariation()}", this);
+            Debug.Log($"[SoundGroup3D DIAG] PLAY group '{clipName}' | SoundPlayed={result != null && result.SoundPlayed} | {DescribeVariation()}", this);
 
         // The name is stored even when the play failed. _clipActive is false in that case, so the
         // next pull still treats the name as new.
@@ -734,22 +734,22 @@ public class XRPointToPlaySoundGroup3D : MonoBehaviour
         {
             // Re-trigger the same group (it's already stopped, so this is a fresh play)
             // and jump the new instance to where we paused it.
-            PlaySoundResult reBg = followTransform
+            PlaySoundResult result = followTransform
                 ? MasterAudio.PlaySound3DFollowTransform(_lastClipName, _lastWhere)
                 : MasterAudio.PlaySound3DAtTransform(_lastClipName, _lastWhere);
 
             // The fallback counts as resumed only when the replay produced a variation.
-            if (reBg != null && reBg.SoundPlayed && reBg.ActingVariation != null)
+            if (result != null && result.SoundPlayed && result.ActingVariation != null)
             {
-                _currentVariation = reBg.ActingVariation;
-                var re = _currentVariation.VarAudio;
-                if (re != null && re.clip != null)
+                _currentVariation = result.ActingVariation;
+                var src = _currentVariation.VarAudio;
+                if (src != null && src.clip != null)
                 {
                     // Clamp so a position past the clip end stays inside the clip.
-                    re.time = Mathf.Clamp(_pausedTime, 0f, Mathf.Max(0f, re.clip.length - 0.05f));
+                    src.time = Mathf.Clamp(_pausedTime, 0f, Mathf.Max(0f, src.clip.length - 0.05f));
                 }
                 // Track the clip the new instance is playing.
-                _playingClip = re != null ? re.clip : null;
+                _playingClip = src != null ? src.clip : null;
                 resumed = true;
                 if (diagnosticLogging) Debug.Log($"[SoundGroup3D DIAG] UNPAUSE fallback — re-triggered and seeked to {_pausedTime:F2}s. {DescribeVariation()}", this);
             }
@@ -1105,8 +1105,8 @@ public class XRPointToPlaySoundGroup3D : MonoBehaviour
         float target = Mathf.Clamp01(fillOnFadeOutStart);
         for (int i = 0; i < resetFillOnFadeOutStart.Length; i++)
         {
-            Image go = resetFillOnFadeOutStart[i];
-            if (go != null) go.fillAmount = target;
+            Image image = resetFillOnFadeOutStart[i];
+            if (image != null) image.fillAmount = target;
         }
         if (verboseLogging && resetFillOnFadeOutStart.Length > 0)
             Debug.Log($"[SoundGroup3D XR] Fade-out start — reset {resetFillOnFadeOutStart.Length} Image fillAmount slot(s) to {target:F2}.", this);
