@@ -213,9 +213,7 @@ namespace DorlaVio
             SetBuffering(true);
             ReportProgress(0f);
 
-            string path = null;
-
-            path = Application.streamingAssetsPath + "/" + fileName;
+            string path = Application.streamingAssetsPath + "/" + fileName;
 
             _sourceUrl = path;
 
