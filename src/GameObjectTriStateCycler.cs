@@ -217,7 +217,7 @@ public class GameObjectTriStateCycler : MonoBehaviour
         }
         else
         {
-            // Lock out interaction immediately, so nothing this this fading out can be clicked mid-fade.
+            // Lock out interaction immediately, so nothing that is fading out can be clicked mid-fade.
             cg.interactable = false;
             cg.blocksRaycasts = false;
         }
