@@ -40,7 +40,7 @@ public class AudioTests
 
     private static AudioSource Source(MasterAudioGroup group, int index = 0) => group.transform.GetChild(index).GetComponent<AudioSource>();
 
-    // ---------- J30 MasterAudioBridge ----------
+    // ---------- MasterAudioBridge ----------
 
     [Fact]
     public void BridgePlaysFadesAndStopsGroupsRestoringTheRestingVolume()
@@ -94,7 +94,7 @@ public class AudioTests
         Assert.True(Host.Logged(LogType.Warning, "Sound Group not found: Missing"));
     }
 
-    // ---------- J31 ClickToPlaySoundGroup3D ----------
+    // ---------- ClickToPlaySoundGroup3D ----------
 
     private class VoiceScene
     {
@@ -205,7 +205,7 @@ public class AudioTests
         Assert.False(Source(s.Group).isPlaying);
     }
 
-    // ---------- J32 XRPointToPlaySoundGroup3D ----------
+    // ---------- XRPointToPlaySoundGroup3D ----------
 
     [Fact]
     public void TriggerPointsPlaysPausesAndDrawsTheBeam()
@@ -259,7 +259,7 @@ public class AudioTests
         Assert.False(second.isPlaying);
     }
 
-    // ---------- J33 MasterAudioGetGroupClipLength, J34 MasterAudioGetGroupClipTimeRemaining ----------
+    // ---------- MasterAudioGetGroupClipLength, MasterAudioGetGroupClipTimeRemaining ----------
 
     private static PlayMakerFSM Run(FsmStateAction action)
     {
@@ -342,7 +342,7 @@ public class AudioTests
         Assert.False(playing.Value);
     }
 
-    // ---------- J35 ZoneMonitor ----------
+    // ---------- ZoneMonitor ----------
 
     private class ZoneScene
     {

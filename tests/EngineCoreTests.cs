@@ -10,7 +10,7 @@ public class EngineCoreTests
 {
     public EngineCoreTests() => Host.Reset();
 
-    // ---------- J1 ConsoleManager ----------
+    // ---------- ConsoleManager ----------
 
     [Fact]
     public void ConsoleLogFadesInHoldsUnscaledFadesOutAndClears()
@@ -69,7 +69,7 @@ public class EngineCoreTests
         Assert.Same(first, ConsoleManager.Instance);
     }
 
-    // ---------- J2 GameObjectToggleCycler ----------
+    // ---------- GameObjectToggleCycler ----------
 
     [Fact]
     public void ToggleCyclerAppliesStartSilentlyThenTogglesIconsAndMessages()
@@ -98,7 +98,7 @@ public class EngineCoreTests
         Assert.False(cycler.GetCurrentState());
     }
 
-    // ---------- J3 GameObjectTriStateCycler ----------
+    // ---------- GameObjectTriStateCycler ----------
 
     [Fact]
     public void TriStateCyclerFadesTheFirstChildGroupAndDeactivatesAfterFadeOut()
@@ -143,7 +143,7 @@ public class EngineCoreTests
         Assert.Equal(GameObjectTriStateCycler.CycleState.ObjectA, cycler.GetCurrentState());
     }
 
-    // ---------- J4 ToggleChildButtons ----------
+    // ---------- ToggleChildButtons ----------
 
     [Fact]
     public void ClickTogglesChildButtonsFadingGroupsAndKeepsPcOnlyOff()
@@ -208,7 +208,7 @@ public class EngineCoreTests
         Assert.True(Host.Logged(LogType.Warning, "requires a Button component"));
     }
 
-    // ---------- J5 WebAppBridge ----------
+    // ---------- WebAppBridge ----------
 
     [Fact]
     public void WebAppBridgeShowsHidesPausesAndToggles()
@@ -248,7 +248,7 @@ public class EngineCoreTests
         Assert.True(copy == null);
     }
 
-    // ---------- J6 CandleLightFlicker, J7 TorchLightWobble ----------
+    // ---------- CandleLightFlicker, TorchLightWobble ----------
 
     [Fact]
     public void CandleFlickersAroundItsBaseAndSwaysWithinMovementAmount()
@@ -296,7 +296,7 @@ public class EngineCoreTests
         Assert.True(moved);
     }
 
-    // ---------- J8 MipBiasApplier ----------
+    // ---------- MipBiasApplier ----------
 
     [Fact]
     public void MipBiasReachesListedTexturesMaterialsAndEveryRenderer()
@@ -325,7 +325,7 @@ public class EngineCoreTests
         Assert.Equal(-1f, onMaterial.mipMapBias);
     }
 
-    // ---------- J9 ExtendedFlycamRoam ----------
+    // ---------- ExtendedFlycamRoam ----------
 
     [Fact]
     public void RoamTurnsWithMouseAndMovesFasterWithShiftSlowerWithControl()

@@ -35,7 +35,7 @@ public class PhysicsInputTests
         return (flycam, rig, camera, spots);
     }
 
-    // ---------- J19 ExtendedFlycam ----------
+    // ---------- ExtendedFlycam ----------
 
     [Fact]
     public void FlycamClickGlidesAlongTheCurveTurnsToFaceAndShowsNeighbours()
@@ -159,7 +159,7 @@ public class PhysicsInputTests
         Assert.Same(spots[1].gameObject, clicked);
     }
 
-    // ---------- J20 ExtendedFlycamHotspotChangedToPlaymaker ----------
+    // ---------- ExtendedFlycamHotspotChangedToPlaymaker ----------
 
     [Fact]
     public void ArrivingAtAnotherHotspotUpdatesTheFsm()
@@ -185,7 +185,7 @@ public class PhysicsInputTests
         Assert.Equal("Changed", fsm.ActiveStateName);
     }
 
-    // ---------- J21 HotspotPinnrBinder ----------
+    // ---------- HotspotPinnrBinder ----------
 
     [Fact]
     public void PinnrMarkersFollowActiveHotspotsAndHideWhileMoving()
@@ -219,7 +219,7 @@ public class PhysicsInputTests
         Assert.False(markers[1].gameObject.activeSelf);
     }
 
-    // ---------- J22 HotspotCoverageManager ----------
+    // ---------- HotspotCoverageManager ----------
 
     private static (HotspotCoverageManager Manager, Transform Player, TMP_Text Label, BoxCollider[] Zones) Coverage(params (string, object)[] fields)
     {
@@ -291,7 +291,7 @@ public class PhysicsInputTests
         Assert.Equal(50f, manager.CurrentPercent);
     }
 
-    // ---------- J23 VRWallClipDetector ----------
+    // ---------- VRWallClipDetector ----------
 
     [Fact]
     public void WallClipAmountRisesWithPenetrationAndFallsWhenClear()
@@ -335,7 +335,7 @@ public class PhysicsInputTests
         Assert.Equal(0.6f, detector.CurrentAmount, 3);
     }
 
-    // ---------- J24 VRScreenFade ----------
+    // ---------- VRScreenFade ----------
 
     [Fact]
     public void ScreenFadeOverlayAlphaFollowsTheClipAmount()
@@ -375,7 +375,7 @@ public class PhysicsInputTests
         Assert.True(Host.Logged(LogType.Error, "'overlayMaterial' is not assigned"));
     }
 
-    // ---------- J25 VRSnapAnchor ----------
+    // ---------- VRSnapAnchor ----------
 
     [Fact]
     public void SnapAnchorParksAtTheHeadAndReparksOnlyOnAJump()
@@ -396,7 +396,7 @@ public class PhysicsInputTests
         Assert.Equal(new Vector3(5f, 0.1f, 2.5f), anchor.position);
     }
 
-    // ---------- J26 VRBoundsRecovery ----------
+    // ---------- VRBoundsRecovery ----------
 
     [Fact]
     public void BoundsRecoveryPullsTheOriginBackToTheLeash()
@@ -439,7 +439,7 @@ public class PhysicsInputTests
         Assert.Equal(Vector3.zero, origin.position);
     }
 
-    // ---------- J27 DetectDoubleClickOrTap ----------
+    // ---------- DetectDoubleClickOrTap ----------
 
     private static (PlayMakerFSM Fsm, FsmBool Detected, FsmVector2 Position) DoubleClickMachine()
     {
@@ -487,7 +487,7 @@ public class PhysicsInputTests
         Assert.False(detected.Value);
     }
 
-    // ---------- J28 XRCaptionsToggle ----------
+    // ---------- XRCaptionsToggle ----------
 
     [Fact]
     public void XrButtonFlipsCaptionsAndShowsTheNotification()
@@ -523,7 +523,7 @@ public class PhysicsInputTests
         Assert.Equal(0f, group.alpha);
     }
 
-    // ---------- J29 CinemachineNoiseEaser ----------
+    // ---------- CinemachineNoiseEaser ----------
 
     [Fact]
     public void NoiseEaserEasesGainToZeroAndBackToTheFirstRecordedGain()

@@ -23,7 +23,7 @@ public class PlayMakerTests
         return fsm;
     }
 
-    // ---------- J11 DetectBuildPlatform ----------
+    // ---------- DetectBuildPlatform ----------
 
     [Fact]
     public void DetectBuildPlatformStoresPcStandaloneAndSendsOnPc()
@@ -55,7 +55,7 @@ public class PlayMakerTests
         Assert.Equal("", detect.ErrorCheck());
     }
 
-    // ---------- J12 ConsoleManagerLog ----------
+    // ---------- ConsoleManagerLog ----------
 
     [Fact]
     public void ConsoleManagerLogShowsTheMessageAndFinishes()
@@ -71,7 +71,7 @@ public class PlayMakerTests
         Assert.Equal("FINISHED", fsm.ActiveStateName);
     }
 
-    // ---------- J13 DeactivateChildren ----------
+    // ---------- DeactivateChildren ----------
 
     [Fact]
     public void DeactivateChildrenTakesDirectChildrenOfTheOwnerOrEveryDescendant()
@@ -96,7 +96,7 @@ public class PlayMakerTests
         Assert.True(other.activeSelf);
     }
 
-    // ---------- J14 DisableMeshCollidersInChildren ----------
+    // ---------- DisableMeshCollidersInChildren ----------
 
     [Fact]
     public void DisableMeshCollidersCountsTheEnabledOnesUnderTheTarget()
@@ -134,7 +134,7 @@ public class PlayMakerTests
         Assert.True(Host.Logged(LogType.Error, "No GameObject specified"));
     }
 
-    // ---------- J15 PlayableDirectorPauseWatcher ----------
+    // ---------- PlayableDirectorPauseWatcher ----------
 
     [Fact]
     public void PauseWatcherSendsPausedAndUnpausedOnDirectorChanges()
@@ -187,7 +187,7 @@ public class PlayMakerTests
         Assert.Equal("Start", endingFsm.ActiveStateName);
     }
 
-    // ---------- J16 SetWebGLPerformance ----------
+    // ---------- SetWebGLPerformance ----------
 
     [Fact]
     public void SetWebGLPerformanceAppliesFrameRateAndClampedVSync()
@@ -205,7 +205,7 @@ public class PlayMakerTests
         Assert.False(Input.simulateMouseWithTouches);
     }
 
-    // ---------- J17 SetHighlightEffectHighlighted, J18 SetHighlightTriggerActive ----------
+    // ---------- SetHighlightEffectHighlighted, SetHighlightTriggerActive ----------
 
     [Fact]
     public void HighlightActionsSetTheComponentAndSendFound()

@@ -20,7 +20,7 @@ public class RenderingXrMediaTests
 {
     public RenderingXrMediaTests() => Host.Reset();
 
-    // ---------- J36 AutoAdjustRenderScale ----------
+    // ---------- AutoAdjustRenderScale ----------
 
     [Fact]
     public void RenderScaleStepsDownOnLowFpsAndBackUpAboveTheBand()
@@ -43,7 +43,7 @@ public class RenderingXrMediaTests
         Assert.Equal(1f, asset.renderScale, 3);
     }
 
-    // ---------- J37 BackgroundBlurController ----------
+    // ---------- BackgroundBlurController ----------
 
     private static Beautify.Universal.Beautify GlobalBeautify()
     {
@@ -101,7 +101,7 @@ public class RenderingXrMediaTests
         Assert.True(Host.Logged(LogType.Error, "Beautify component not found"));
     }
 
-    // ---------- J38 ObjectHoldExamineSystem ----------
+    // ---------- ObjectHoldExamineSystem ----------
 
     [Fact]
     public void PickUpHoldsTurnsZoomsAndPutBackRestoresEverything()
@@ -162,7 +162,7 @@ public class RenderingXrMediaTests
         Assert.Equal(10f, dof.focusDistance.value);
     }
 
-    // ---------- J39 FoveatedRenderingController, J40 RuntimeXRToggle ----------
+    // ---------- FoveatedRenderingController, RuntimeXRToggle ----------
 
     private static XRDisplaySubsystem Display()
     {
@@ -217,7 +217,7 @@ public class RenderingXrMediaTests
         Assert.Equal(1f, Display().foveatedRenderingLevel);
     }
 
-    // ---------- J41-J44 teleportation ----------
+    // ---------- TeleportArrivalNotifier, TeleportZoneMonitor, XRTeleportGate, XRTeleportationToggle ----------
 
     private class Teleports
     {
@@ -344,7 +344,7 @@ public class RenderingXrMediaTests
         Assert.Equal(new Vector3(0f, 0f, 30f), t.Rig.position);
     }
 
-    // ---------- J45 CreditsLoader ----------
+    // ---------- CreditsLoader ----------
 
     [Fact]
     public void CreditsLoadFromStreamingAssetsWithLoadingText()
@@ -372,7 +372,7 @@ public class RenderingXrMediaTests
         Assert.True(Host.Logged(LogType.Error, "No TMP_Text target assigned"));
     }
 
-    // ---------- J46 StreamingIntroVideoPlayer ----------
+    // ---------- StreamingIntroVideoPlayer ----------
 
     private static (StreamingIntroVideoPlayer Intro, VideoPlayer Player, List<string> Events) Intro(params (string, object)[] fields)
     {
@@ -435,7 +435,7 @@ public class RenderingXrMediaTests
         Assert.True(player.isPlaying || events.Contains("finished"));
     }
 
-    // ---------- J47 ScreenshotUtility, J48 TakeScreenshotAction ----------
+    // ---------- ScreenshotUtility, TakeScreenshotAction ----------
 
     private static (int Width, int Height) ImageSize(byte[] bytes)
     {
